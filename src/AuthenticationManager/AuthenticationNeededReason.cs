@@ -1,0 +1,10 @@
+namespace AuthenticationManager
+{
+    public enum AuthenticationNeededReason
+    {
+        None,
+        NoAuth,
+        Forbidden,
+        PrivateAccount
+    }
+}

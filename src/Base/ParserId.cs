@@ -1,0 +1,13 @@
+namespace Parser.Parsers.Base
+{
+    public enum ParserId
+    {
+        Default,
+        Vimeo,
+        Vine,
+        VineUser,
+        YouTube,
+        YouTubeByName,
+        YouTubeBySearch
+    }
+}
