@@ -213,7 +213,7 @@ namespace Parser.Parsers
 
             // The duration and the image are taken from the fetched config text, not from the
             // page. That text may be the page itself when the URL is embedded.
-            return new VideoParseResult(null, ExtractVideoLinks(configUrl), null, GetSource(), title, duration, image, "", AuthenticationNeededReason.None, parseConfig.Url, "", "") { IsVevo = true };
+            return new VideoParseResult(null, ExtractVideoLinks(configUrl), null, GetSource(), title, duration, image, "", AuthenticationNeededReason.None, parseConfig.Url, "", "");
         }
 
         private String FetchConfigUrl(String pageContent, String url)
@@ -413,8 +413,8 @@ namespace Parser.Parsers
                 return m.Groups["image"].Value;
             }
 
-            // "Untitled" is returned as the image when no thumbnail is found.
-            return "Untitled";
+            // An empty image is returned when no thumbnail is found.
+            return "";
         }
 
         private int ExtractDuration(String content)

@@ -33,7 +33,9 @@ namespace Parser.Parsers
 
         public override String GetId(String Url)
         {
-            // One trailing slash is removed, so ".../v/abc/" still gives "abc".
+            // The fragment and query are dropped, and one trailing slash is removed, so
+            // ".../v/abc/?ref=x" still gives "abc".
+            Url = Url.Split('#')[0].Split('?')[0];
             if (Url.EndsWith("/"))
             {
                 Url = Url.Substring(0, Url.Length - 1);

@@ -26,6 +26,7 @@ namespace Parser.Parsers
 
         public override String GetId(String Url)
         {
+            Url = Url.Split('#')[0].Split('?')[0];
             if (Url.EndsWith("/"))
             {
                 Url = Url.Substring(0, Url.Length - 1);

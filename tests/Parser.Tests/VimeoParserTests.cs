@@ -23,6 +23,7 @@ namespace Parser.Tests
             VideoParseResult result = Parse("https://vimeo.com/123456");
 
             Assert.Equal(AuthenticationNeededReason.None, result.Result);
+            Assert.False(result.IsVevo);
             Assert.Equal("Sunset & sea", result.Title);
             Assert.Equal(95, result.Duration);
             Assert.Equal("https://i.vimeocdn.com/video/1_640.jpg", result.Image);
