@@ -77,11 +77,11 @@ namespace Parser.Parsers
                 // The archive is looked up by post id. Its JSON feeds both the links and the
                 // metadata, and an empty link list is still returned as a result.
                 parseConfig.PageContent = RetrieveURL("https://archive.vine.co/posts/" + GetId(parseConfig.Url) + ".json");
-                return new VideoParseResult(null, ParseVideoLinks(parseConfig.PageContent), null, GetSource(), ParseTitle3(parseConfig.PageContent), 6, ParseImage3(parseConfig.PageContent), "", AuthenticationNeededReason.None, parseConfig.Url, "", "");
+                return new VideoParseResult(null, ParseVideoLinks(parseConfig.PageContent), null, GetSource(), ParseArchiveTitle(parseConfig.PageContent), 6, ParseArchiveImage(parseConfig.PageContent), "", AuthenticationNeededReason.None, parseConfig.Url, "", "");
             }
         }
 
-        private string ParseImage3(String pageContent)
+        private string ParseArchiveImage(String pageContent)
         {
             Match m = Regex.Match(pageContent, @"""thumbnailUrl""\s*:\s*""(?<image>[^""]*)""");
             if (m.Success)
@@ -91,7 +91,7 @@ namespace Parser.Parsers
             return null;
         }
 
-        private String ParseTitle3(string pageContent)
+        private String ParseArchiveTitle(string pageContent)
         {
             Match m = Regex.Match(pageContent, @"""description""\s*:\s*""(?<title>[^""]+)""");
             if (m.Success)
@@ -170,13 +170,13 @@ namespace Parser.Parsers
                 }
                 else
                 {
-                    var qMatches = Regex.Matches(pageContent, @"\{[^\}]*""rate""\s*:\s*(?<rate>\d+)[^\}]*\,[^\}]*""videoUrl""\s*:\s*""(?<link>http[^""]*\.mp4[^""]*)""");
+                    var rateFirstMatches = Regex.Matches(pageContent, @"\{[^\}]*""rate""\s*:\s*(?<rate>\d+)[^\}]*\,[^\}]*""videoUrl""\s*:\s*""(?<link>http[^""]*\.mp4[^""]*)""");
                     // Both key orders of videoUrl and rate are gathered. The strict `>` keeps the
                     // first entry when rates are equal.
-                    var sortedMatches = Regex.Matches(pageContent, @"\{[^\}]*""videoUrl""\s*:\s*""(?<link>http[^""]*\.mp4[^""]*)""[^\}]*\,[^\}]*""rate""\s*:\s*(?<rate>\d+)[^\d]").OfType<Match>().Concat(qMatches.OfType<Match>()).Where(a => a.Success);
+                    var rateMatches = Regex.Matches(pageContent, @"\{[^\}]*""videoUrl""\s*:\s*""(?<link>http[^""]*\.mp4[^""]*)""[^\}]*\,[^\}]*""rate""\s*:\s*(?<rate>\d+)[^\d]").OfType<Match>().Concat(rateFirstMatches.OfType<Match>()).Where(a => a.Success);
                     int videoQuality = -1;
                     VideoLink bestQualityVideo = null;
-                    foreach (Match match in sortedMatches)
+                    foreach (Match match in rateMatches)
                     {
                         if (match.Success)
                         {
