@@ -24,8 +24,6 @@ namespace Parser.Parsers
         {
         }
 
-        #region repackaging
-
         /// <summary>
         /// A "vp" prefix keeps ids from vimeopro.com apart from vimeo.com ids that share the same
         /// number. For example, vimeopro.com/x/y/12345678 gives "vp12345678".
@@ -93,15 +91,13 @@ namespace Parser.Parsers
             return false;
         }
 
-        #endregion
-
         /// <summary>
         /// Returns true for an empty string. Callers must check the length first, as ExtractVimeoId
         /// does.
         /// </summary>
-        private Boolean IsNumber(string categoryClass)
+        private Boolean IsNumber(string text)
         {
-            foreach (char c in categoryClass)
+            foreach (char c in text)
             {
                 if (c < '0' || c > '9')
                 {
@@ -181,7 +177,7 @@ namespace Parser.Parsers
         {
             if (e is WebException)
             {
-                String errMsg = ((WebException)e).Message;
+                String errMsg = e.Message;
                 // Only a 403 status found in the exception message is mapped to Forbidden. Every
                 // other web error goes to the base handler.
                 if (errMsg != null && errMsg.Contains("403"))
@@ -207,16 +203,16 @@ namespace Parser.Parsers
             }
 
             String title = ExtractTitle(parseConfig.PageContent);
-            String configUrl = FetchConfigUrl(parseConfig.PageContent, parseConfig.Url);
-            String image = ExtractImage(parseConfig.PageContent, configUrl);
-            int duration = ExtractDuration(configUrl);
+            String config = FetchConfig(parseConfig.PageContent, parseConfig.Url);
+            String image = ExtractImage(parseConfig.PageContent, config);
+            int duration = ExtractDuration(config);
 
             // The duration and the image are taken from the fetched config text, not from the
             // page. That text may be the page itself when the URL is embedded.
-            return new VideoParseResult(null, ExtractVideoLinks(configUrl), null, GetSource(), title, duration, image, "", AuthenticationNeededReason.None, parseConfig.Url, "", "");
+            return new VideoParseResult(null, ExtractVideoLinks(config), null, GetSource(), title, duration, image, "", AuthenticationNeededReason.None, parseConfig.Url, "", "");
         }
 
-        private String FetchConfigUrl(String pageContent, String url)
+        private String FetchConfig(String pageContent, String url)
         {
             // Player pages already contain the config JSON, so no second request is made for them.
             if (IsEmbeddedUrl(url))
@@ -224,17 +220,17 @@ namespace Parser.Parsers
                 return pageContent;
             }
             String realUrl = ExtractApiUrl(pageContent, url);
-            return RetrieveConfigUrl(realUrl, url.Contains("vimeopro.com/"));
+            return RetrieveConfig(realUrl, url.Contains("vimeopro.com/"));
         }
 
-        private List<VideoLink> ExtractVideoLinks(string configUrl)
+        private List<VideoLink> ExtractVideoLinks(string config)
         {
             var videoLinks = new List<VideoLink>();
             // Progressive files come in two key orders, url before height and height after url.
             // The second pattern is tried only when the first finds nothing. `[^d]` stops the
             // height match at the end of its digits.
-            MatchCollection m = Regex.Matches(configUrl, "\\{\"profile\"\\s*:[^\\}]*\"url\"\\s*:\\s*\"(?<url>[^\"]*)\"[^\\}]*\"height\"\\s*:\\s*(?<quality>\\d+)[^d]");
-            if (m.Count == 0) m = Regex.Matches(configUrl, "\\{\"profile\"\\s*:[^\\}]*\"height\"\\s*:\\s*(?<quality>\\d+)[^d][^\\}]*\"url\"\\s*:\\s*\"(?<url>[^\"]*)\"");
+            MatchCollection m = Regex.Matches(config, "\\{\"profile\"\\s*:[^\\}]*\"url\"\\s*:\\s*\"(?<url>[^\"]*)\"[^\\}]*\"height\"\\s*:\\s*(?<quality>\\d+)[^d]");
+            if (m.Count == 0) m = Regex.Matches(config, "\\{\"profile\"\\s*:[^\\}]*\"height\"\\s*:\\s*(?<quality>\\d+)[^d][^\\}]*\"url\"\\s*:\\s*\"(?<url>[^\"]*)\"");
 
             foreach (Match match in m)
             {
@@ -246,7 +242,7 @@ namespace Parser.Parsers
             // video and audio links, so a URL can appear more than once.
             if (m.Count == 0)
             {
-                var json = JsonConvert.DeserializeObject(configUrl) as JObject;
+                var json = JsonConvert.DeserializeObject(config) as JObject;
                 var cdns = (JObject)json["request"]["files"]["dash"]["cdns"];
                 foreach (var cdn in cdns)
                 {
@@ -380,7 +376,7 @@ namespace Parser.Parsers
             return null;
         }
 
-        private String ExtractImage(String pageContent, String url)
+        private String ExtractImage(String pageContent, String config)
         {
             // Thumbnail sources are tried from the most to the least specific: an HTML attribute,
             // then a JSON key, then the clip list, then the thumbs object in the config text.
@@ -407,7 +403,7 @@ namespace Parser.Parsers
                 }
             }
 
-            Match m = Regex.Match(url, @"\""thumbs\""\s*:\s*\{[^\}]*\""[^\""]*\"":\""(?<image>https?://[^\""]*)\""[^\}]*\}");
+            Match m = Regex.Match(config, @"\""thumbs\""\s*:\s*\{[^\}]*\""[^\""]*\"":\""(?<image>https?://[^\""]*)\""[^\}]*\}");
             if (m.Success)
             {
                 return m.Groups["image"].Value;
@@ -450,9 +446,8 @@ namespace Parser.Parsers
             req.KeepAlive = true;
         }
 
-        private String RetrieveConfigUrl(String urlUnformated, Boolean HasReferer)
+        private String RetrieveConfig(String url, Boolean HasReferer)
         {
-            string url = urlUnformated;
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
             AddSourceSpecificHeaders(req);
             if (m_Authenticator != null && m_Authenticator.AddCookieContainer())
@@ -470,7 +465,7 @@ namespace Parser.Parsers
             return GetResponse(req);
         }
 
-        private String ExtractDataId(String content)
+        private String ExtractDataSignature(String content)
         {
             // Get the signature
             return content.Split(new String[] { "\"signature\":\"" }, StringSplitOptions.RemoveEmptyEntries)[1].Split('"')[0];
