@@ -83,9 +83,9 @@ namespace Parser.Parsers
             return new PlaylistParserResult(list, GetTitle(parseConfig.PageContent), GetSource(), GetSubchannelImage(parseConfig.PageContent), AuthenticationNeededReason.NoAuth, parseConfig.Url, true, "", false);
         }
 
-        private string GetVideoImage(ParseConfig parseConfig, int inx)
+        private string GetVideoImage(ParseConfig parseConfig, int position)
         {
-            int st = parseConfig.PageContent.IndexOf("background-image: url(", inx);
+            int st = parseConfig.PageContent.IndexOf("background-image: url(", position);
             if (st > -1)
             {
                 st += "background-image: url(".Length;
@@ -97,9 +97,9 @@ namespace Parser.Parsers
             return null;
         }
 
-        private string GetVideoDuration(ParseConfig parseConfig, int inx)
+        private string GetVideoDuration(ParseConfig parseConfig, int position)
         {
-            int st = parseConfig.PageContent.IndexOf("data-duration=\"", inx);
+            int st = parseConfig.PageContent.IndexOf("data-duration=\"", position);
             if (st > -1)
             {
                 st += "data-duration=\"".Length;
@@ -115,13 +115,13 @@ namespace Parser.Parsers
             return "";
         }
 
-        private string GetVideoName(ParseConfig parseConfig, int inx, int jnx)
+        private string GetVideoName(ParseConfig parseConfig, int position, int videoNumber)
         {
             // "post_video_title" is tried first; "video_item_title" is used only when the first
             // marker appears nowhere after the link.
-            int st = parseConfig.PageContent.IndexOf("post_video_title", inx);
+            int st = parseConfig.PageContent.IndexOf("post_video_title", position);
             if (st == -1)
-                st = parseConfig.PageContent.IndexOf("video_item_title", inx);
+                st = parseConfig.PageContent.IndexOf("video_item_title", position);
             if (st > -1)
             {
                 st = parseConfig.PageContent.IndexOf(">", st);
@@ -132,7 +132,7 @@ namespace Parser.Parsers
             }
 
             // Fallback when neither title marker follows the link.
-            return "Video " + jnx.ToString();
+            return "Video " + videoNumber.ToString();
         }
 
         private string GetSubchannelImage(string PageContent)

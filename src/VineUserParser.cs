@@ -52,8 +52,8 @@ namespace Parser.Parsers
         public override ParseResult ParseUrl(ParseConfig parseConfig)
         {
             // Only the digits between "vine.co/u/" and the first '&' are kept as the user id.
-            string sourceUrl = Utils.RemoveAllButNumbers(FindStringBetween(parseConfig.Url, "vine.co/u/", "&"));
-            parseConfig.Url = "https://vine.co/api/timelines/users/" + sourceUrl;
+            string userId = Utils.RemoveAllButNumbers(FindStringBetween(parseConfig.Url, "vine.co/u/", "&"));
+            parseConfig.Url = "https://vine.co/api/timelines/users/" + userId;
             return base.ParseUrl(parseConfig);
         }
 

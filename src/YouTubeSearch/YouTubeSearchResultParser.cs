@@ -58,9 +58,9 @@ namespace Parser.Parsers.YouTubeSearch
             {
                 // The decoded search phrase becomes the playlist description, e.g. "my+song" gives
                 // "my song".
-                string Description = HttpUtility.UrlDecode(FindStringBetween(parseConfig.Url, "?search_query=", "&"));
+                string description = HttpUtility.UrlDecode(FindStringBetween(parseConfig.Url, "?search_query=", "&"));
                 // Cover image and author come from the first result.
-                return new PlaylistParserResult(result, Description, 
+                return new PlaylistParserResult(result, description, 
                     GetSource(), result[0].Image, AuthenticationNeededReason.None, parseConfig.Url, true, result[0].Author, false);
             }
 
